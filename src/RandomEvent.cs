@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RandomEvent : MonoBehaviour
+{
+	public RandomEvents.RandomEventSpecified randomEventSpecified;
+}
