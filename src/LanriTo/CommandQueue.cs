@@ -43,7 +43,12 @@ public sealed class CommandQueue{
   }
 
   private void doRead (IAsyncResult r) {
-    int n = tcp.GetStream ().EndRead (r);
+    int n;
+    try {
+      n = tcp.GetStream ().EndRead (r);
+    } catch (Exception) {//lobby gone: an exception here would end the program
+      return;
+    }
     Command cmd = Command.fromBytes (readBuffer, n);
     if (cmd != null) {
       lock (queue) {

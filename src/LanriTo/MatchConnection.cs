@@ -121,10 +121,10 @@ public sealed class MatchConnection {
     if (!running) {
       return;
     }
-    running = false;
     //Send leave packet
     byte[] packet = MatchCommand.leave (room,playerNick);
     sendBytes (packet);
+    running = false;
     Thread.Sleep (100);//wait a little before closing,give time to send packet
 
     udp.Close ();
@@ -272,7 +272,13 @@ public sealed class MatchConnection {
 
   private void read(IAsyncResult r) {
     IPEndPoint ep = new IPEndPoint (IPAddress.Any, 0);
-    byte[] packet = udp.EndReceive (r, ref ep);
+    byte[] packet;
+    try {
+      packet = udp.EndReceive (r, ref ep);
+    } catch (Exception) {//closed, or the server is gone: a throw here would end the program
+      doRead ();
+      return;
+    }
     ClientData cd = ClientData.fromBytes (packet);
     if (cd != null) {
       process (cd);

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Backend;
+using static LanriTo.Backend;
 
 namespace LanriTo {
 	/// <summary>

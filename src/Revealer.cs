@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace LorraNex {
+	public class Revealer : MonoBehaviour {
+		public float radius;
+		public float setRevealRadius;
+	}
+}

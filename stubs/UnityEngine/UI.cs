@@ -1,0 +1,96 @@
+// Stand-in for the Unity engine (not Unity itself): the UI components the scripts touch, as plain state.
+// Nothing is drawn.
+using System.Collections.Generic;
+
+namespace UnityEngine.UI
+{
+	public class Selectable : MonoBehaviour
+	{
+		public bool interactable = true;
+	}
+
+	public struct ColorBlock
+	{
+		public Color normalColor, highlightedColor, pressedColor;
+		public static ColorBlock defaultColorBlock => new ColorBlock
+		{
+			normalColor = Color.white,
+			highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f),
+			pressedColor = new Color(0.7843137f, 0.7843137f, 0.7843137f)
+		};
+	}
+
+	public class Button : Selectable
+	{
+		public ColorBlock colors = ColorBlock.defaultColorBlock;
+	}
+
+	public class Toggle : Selectable
+	{
+		public bool isOn;
+	}
+
+	public class Slider : Selectable
+	{
+		public float value;
+		public float minValue;
+		public float maxValue = 1f;
+	}
+
+	public class InputField : Selectable
+	{
+		public string text = "";
+	}
+
+	public class Text : MonoBehaviour
+	{
+		public string text = "";
+	}
+
+	public class Image : MonoBehaviour
+	{
+		public Color color = Color.white;
+		public Sprite sprite;
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	public class EventSystem : MonoBehaviour
+	{
+		public static EventSystem current { get; set; }
+
+		void Awake() { current = this; }
+
+		/// <summary>The UI objects under the pointer, as the host's part has laid them out.</summary>
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			foreach (GameObject hit in UnityHost.pointerHits)
+				raycastResults.Add(new RaycastResult { gameObject = hit });
+		}
+	}
+
+	public class PointerEventData
+	{
+		public Vector2 position;
+		public PointerEventData(EventSystem eventSystem) { }
+	}
+
+	public struct RaycastResult
+	{
+		public GameObject gameObject;
+	}
+}
+
+namespace UnityEngine.SceneManagement
+{
+	public struct Scene
+	{
+		public int buildIndex;
+	}
+
+	public static class SceneManager
+	{
+		public static Scene GetActiveScene() => new Scene { buildIndex = UnityHost.sceneIndex };
+	}
+}
