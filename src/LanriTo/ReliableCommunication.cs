@@ -79,7 +79,7 @@ public sealed class ReliableCommunication<T> {
         bool addPacket = false;
         if(p.nr > readNr){
           //Check if in order
-          if(p.nr == readNr+1){
+          if(p.nr == readNr+1 && !nonSeq.Contains(p.nr)){
             addPacket = true;
             readNr = p.nr;
           }else{
@@ -91,6 +91,7 @@ public sealed class ReliableCommunication<T> {
         }
         if(addPacket){
           received.Add (p);
+          received.Sort ((x, y) => x.nr - y.nr);
         }
         ack(p.nr);
       }
@@ -112,7 +113,7 @@ public sealed class ReliableCommunication<T> {
     }
 
     public T get(){
-      if (received.Count > 0) {
+      if (received.Count > 0 && received [0].nr <= readNr) {//held until the gap before it fills
         T r = received [0].data;
         received.RemoveAt (0);
         return r;
