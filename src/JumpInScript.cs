@@ -101,9 +101,7 @@ public class JumpInScript : MonoBehaviour {
             float xRandomPos = UnityEngine.Random.Range(-1.0f, 1.0f) * blackHoleMaxScale; 
             float yRandomPos = UnityEngine.Random.Range(-1.0f, 1.0f) * blackHoleMaxScale; 
 
-            // The z value taken here is the world position z, even though it is written to
-            // localPosition.
-            lightning.transform.localPosition = new Vector3(xRandomPos, yRandomPos, lightning.transform.position.z);
+            lightning.transform.localPosition = new Vector3(xRandomPos, yRandomPos, lightning.transform.localPosition.z);
 
             lightningSprite.enabled = true; 
 

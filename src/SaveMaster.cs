@@ -113,6 +113,10 @@ public class SaveMaster : MonoBehaviour
 
     public void SaveMapData()
     {
+        if(saveSlot == SaveSlot.None)
+        {
+            return;
+        }
         string currentSaveFolderPath = ReturnRightSaveFolder();
         if(!Directory.Exists(currentSaveFolderPath))
         {

@@ -56,7 +56,7 @@ namespace UnityEngine
 		{
 			if (active == value) return;
 			active = value;
-			if (value && activeInHierarchy) UnityHost.AwakeTree(this);
+			if (value && activeInHierarchy && !asset) UnityHost.AwakeTree(this);
 		}
 
 		public T AddComponent<T>() where T : Component, new()
