@@ -10,7 +10,7 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
-		public static float unscaledTime { get; internal set; }
+		internal static float unscaledTime { get; set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float timeScale = 1f;
 	}
@@ -40,7 +40,7 @@ namespace UnityEngine
 		public static void Quit() => UnityHost.Quit();
 	}
 
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum DeviceType { Unknown, Handheld, Desktop }
 
 	public static class SystemInfo
 	{
@@ -134,8 +134,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public class HeaderAttribute : Attribute
 	{
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
+		public HeaderAttribute(string header) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

@@ -11,10 +11,9 @@ namespace UnityEngine.UI
 
 	public struct ColorBlock
 	{
-		public Color normalColor, highlightedColor, pressedColor;
+		public Color highlightedColor, pressedColor;
 		public static ColorBlock defaultColorBlock => new ColorBlock
 		{
-			normalColor = Color.white,
 			highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f),
 			pressedColor = new Color(0.7843137f, 0.7843137f, 0.7843137f)
 		};
@@ -33,7 +32,6 @@ namespace UnityEngine.UI
 	public class Slider : Selectable
 	{
 		public float value;
-		public float minValue;
 		public float maxValue = 1f;
 	}
 

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (not Unity itself): WWW performs the real HTTP request, a POST when a
-// WWWForm is given, and exposes the answer the way Unity's WWW does (the status line under "STATUS").
+// Stand-in for the Unity engine (not Unity itself): WWW performs the real HTTP request (a POST of its
+// WWWForm) and exposes the answer the way Unity's WWW does (the status line under "STATUS").
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -24,13 +24,10 @@ namespace UnityEngine
 		string failure;
 		Dictionary<string, string> headers = new Dictionary<string, string>();
 
-		public WWW(string url) : this(url, (WWWForm)null) { }
 		public WWW(string url, WWWForm form)
 		{
-			var message = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, url);
-			if (form != null)
-				message.Content = new ByteArrayContent(form.data) { Headers = { { "Content-Type", "application/x-www-form-urlencoded" } } };
-			task = Fetch(message);
+			var content = new ByteArrayContent(form.data) { Headers = { { "Content-Type", "application/x-www-form-urlencoded" } } };
+			task = Fetch(new HttpRequestMessage(HttpMethod.Post, url) { Content = content });
 		}
 
 		async Task Fetch(HttpRequestMessage message)
