@@ -165,9 +165,12 @@ static class Program
 		Console.WriteLine($"research: engine {research.engineMod} -> max speed {player.GetComponent<Acceleration>().maxSpeed:F2}, hull {research.hullMod} -> max hull {playerUnit.maxHullAmount}, cash bonus {research.researchCashUpgrdBonus}");
 
 		allies.spawnAnPlayerUnit = true;
-		UnityHost.Run(2.5f);
+		UnityHost.Run(2.2f);
 		GameObject ally = GameObject.Find("AlliedFrigate(Clone)");
-		Console.WriteLine($"allied unit jumped in at {ally.transform.position}, launching: {ally.GetComponentInChildren<ShipUnit>().doLaunchAnimation}, jump hole open: {allies.playerSpawnJumpHole != null}");
+		ShipUnit allyUnit = ally.GetComponentInChildren<ShipUnit>();
+		Console.WriteLine($"allied unit jumped in at {ally.transform.position}, launching: {allyUnit.doLaunchAnimation} (scale {allyUnit.transform.localScale.x:F2}), jump hole open: {allies.playerSpawnJumpHole != null}");
+		UnityHost.Run(1.5f);
+		Console.WriteLine($"allied unit launched: scale {allyUnit.transform.localScale.x:F2}, jump hole closed: {allies.playerSpawnJumpHole == null} (spawn 1 {EnemyWaveAIController.instance.spawn1JumpHoleState})");
 
 		AsteroidField asteroids = Add<AsteroidField>("AsteroidField", null, a =>
 		{

@@ -2,35 +2,10 @@ using System;
 using TransitionalObjects;
 using UnityEngine;
 using Xunit;
-using static H;
+using static Scene;
 using static UnityEngine.UnityHost;
 using Hole = EnemyWaveAIController.JumpHoleState;
 using Spawn = JumpInScript.SpawnPoint;
-
-// Scene objects as the host's part builds them: fields set before Awake.
-static class H
-{
-	public static T Make<T>(string name, Action<T> set = null, GameObject parent = null) where T : Component, new()
-	{
-		GameObject go = Child(parent, name);
-		go.SetActive(false);
-		T c = go.AddComponent<T>();
-		set?.Invoke(c);
-		go.SetActive(true);
-		return c;
-	}
-
-	public static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent?.transform, false);
-		return go;
-	}
-
-	public static T Add<T>(GameObject parent, string name) where T : Component, new() => Child(parent, name).AddComponent<T>();
-	public static Vector3 V(float x, float y, float z = 0) => new Vector3(x, y, z);
-	public static Color C(float r, float g, float b) => new Color(r, g, b);
-}
 
 // Jobs 7-11 and 16: jump holes, black hole, asteroids, background, reinforcement, effects.
 public class GameEventTests
@@ -56,7 +31,7 @@ public class GameEventTests
 	{
 		Reset();
 		Seed(7);
-		var wave = Make<EnemyWaveAIController>("Wave");
+		var wave = Add<EnemyWaveAIController>("Wave");
 		var hole = JumpHole<JumpInScript>(h => { h.secondsToClosing = 4; h.spawnPoint = Spawn.Spawn3; });
 		var bolt = hole.lightning.GetComponent<SpriteRenderer>();
 		hole.transform.position = V(0, 0, -1);
@@ -76,7 +51,7 @@ public class GameEventTests
 	public void PooledHoleHidesAndReopensForAddedTime()
 	{
 		Reset();
-		var wave = Make<EnemyWaveAIController>("Wave");
+		var wave = Add<EnemyWaveAIController>("Wave");
 		var hole = JumpHole<JumpInScript>(h => { h.secondsToClosing = 1; h.pooled = true; h.spawnPoint = Spawn.Spawn5; });
 		Run(4);
 		Assert.True(hole != null && !hole.gameObject.activeSelf && wave.spawn5JumpHoleState == Hole.Closed);
@@ -93,7 +68,8 @@ public class GameEventTests
 	// A ship root, its ShipSprite (ShipUnit, Collider2D) and Shield.
 	static ShipUnit Ship(float x)
 	{
-		GameObject sprite = Child(new GameObject("Ship") { transform = { position = V(x, 0) } }, "ShipSprite");
+		GameObject sprite = Child("ShipSprite", new GameObject("Ship").transform);
+		sprite.transform.parent.position = V(x, 0);
 		sprite.AddComponent<Collider2D>();
 		Add<ShieldScript>(sprite, "Shield").shieldAmount = 50;
 		var s = sprite.AddComponent<ShipUnit>();
@@ -122,7 +98,7 @@ public class GameEventTests
 		Assert.Empty(errors);
 	}
 
-	static SaveMaster Saves() { var s = Make<SaveMaster>("SaveMaster"); s.InitializeList(); return s; }
+	static SaveMaster Saves() { var s = Add<SaveMaster>("SaveMaster"); s.InitializeList(); return s; }
 	static SavedEnvironmentalEvent[] Saved(SaveMaster s) { s.FireSaveEvent(); return s.GetListForScene().savedEnvironmentalEvents.ToArray(); }
 
 	[Fact]
@@ -141,12 +117,12 @@ public class GameEventTests
 		Assert.Empty(Saved(save));
 	}
 
-	static AsteroidField Field() => Make<AsteroidField>("Field", f =>
+	static AsteroidField Field() => Add<AsteroidField>("Field", null, f =>
 	{
 		f.gameObject.AddComponent<RandomEvent>();
-		Add<SpriteRenderer>(f.overlay = Child(f.gameObject, "Overlay"), "A");
+		Add<SpriteRenderer>(f.overlay = Child("Overlay", f.transform), "A");
 		Add<SpriteRenderer>(f.overlay, "B");
-		f.asteroidsParent = Child(f.gameObject, "Asteroids");
+		f.asteroidsParent = Child("Asteroids", f.transform);
 		f.eventTime = 5; f.maxAlphaOnSprites = 0.5f;
 	});
 
@@ -185,10 +161,10 @@ public class GameEventTests
 		Reset();
 		Seed(2);
 		SaveMaster save = Saves();
-		Make<Camera>("Main", c => { c.tag = "MainCamera"; c.aspect = 2; });
-		var bg = Make<BackgroundController>("BG", b =>
+		Add<Camera>("Main", null, c => { c.tag = "MainCamera"; c.aspect = 2; });
+		var bg = Add<BackgroundController>("BG", null, b =>
 		{
-			b.bgCamera = Make<Camera>("BGCamera", c => c.fieldOfView = 50);
+			b.bgCamera = Add<Camera>("BGCamera", null, c => c.fieldOfView = 50);
 			b.schillaeBG = new GameObject("S"); b.trolgarBG = new GameObject("T");
 			b.celestialBG = new GameObject("C"); b.unknownBG = new GameObject("U");
 			for (int k = 0; k < 3; k++)
@@ -208,12 +184,12 @@ public class GameEventTests
 	public void AlliedUnitJumpsInThroughAHoleAndLaunches()
 	{
 		Reset();
-		Make<CapturePointsController>("CapturePoints", c => c.playerColor = C(0, 0, 1));
+		Add<CapturePointsController>("CapturePoints", null, c => c.playerColor = C(0, 0, 1));
 		JumpHole<JumpInScript>(h => { h.faction = GameController.Faction.Player; h.secondsToClosing = 9; }, "JumpHoles/JumpInHoleHuman");
 		var unit = new GameObject("Ally");
 		Prefab(null, unit);
 		Add<ShipUnit>(unit, "ShipSprite").transform.localScale = V(2, 2, 1);
-		var spawn = Make<AlliedUnitSpawn>("Spawn", s => { s.playerUnitPrefab = unit; s.spawnPosition = V(4, 1); });
+		var spawn = Add<AlliedUnitSpawn>("Spawn", null, s => { s.playerUnitPrefab = unit; s.spawnPosition = V(4, 1); });
 		spawn.spawnAnPlayerUnit = true;
 		Frame(); Frame();
 		Transform hole = spawn.playerSpawnJumpHole.transform;
@@ -229,7 +205,7 @@ public class GameEventTests
 		Assert.Empty(errors);
 	}
 
-	static LoopingSprite Loop(float x, float y) => Make<LoopingSprite>("Loop", l => { l.renderer = l.gameObject.AddComponent<SpriteRenderer>(); l.scrollSpeed = new Vector2(x, y); });
+	static LoopingSprite Loop(float x, float y) => Add<LoopingSprite>("Loop", null, l => { l.renderer = l.gameObject.AddComponent<SpriteRenderer>(); l.scrollSpeed = new Vector2(x, y); });
 	static Vector2 Offset(LoopingSprite l) => l.renderer.material.GetTextureOffset("_MainTex");
 
 	[Fact]
@@ -238,12 +214,12 @@ public class GameEventTests
 		Reset();
 		LoopingSprite loop = Loop(0.5f, -0.25f);
 		var pivot = new GameObject("Pivot") { transform = { position = V(1, 1) } }.transform;
-		var orbit = Make<Orbit2D>("Moon", o => { o.transform.position = V(4, 1); o.distance = 9; o.pivotObject = pivot; o.direction1 = new GameObject("Dir").transform; o.speed = 90; });
+		var orbit = Add<Orbit2D>("Moon", null, o => { o.transform.position = V(4, 1); o.distance = 9; o.pivotObject = pivot; o.direction1 = new GameObject("Dir").transform; o.speed = 90; });
 		var far = new GameObject("Far"); // ParralaxItem is internal
 		object p = typeof(GameObject).GetMethod("AddComponent").MakeGenericMethod(typeof(Orbit2D).Assembly.GetType("ParralaxItem")).Invoke(far, null);
 		foreach (var (f, v) in new (string, object)[] { ("minDirection", V(1, 2)), ("maxDirection", V(1, 2)), ("rotationAxis", Vector3.forward), ("rotationSpeed", 30f), ("scale", 2f) })
 			p.GetType().GetField(f).SetValue(p, v);
-		var grow = Make<ScalingTransition>("Grow", s => { s.duration = 2; s.endPoint = V(2, 2, 1); });
+		var grow = Add<ScalingTransition>("Grow", null, s => { s.duration = 2; s.endPoint = V(2, 2, 1); });
 		Run(1, 0.125f);
 		Assert.True(Offset(loop).x == 0.5f && Offset(loop).y == 0.75f);
 		Assert.Equal((V(1, 4), V(2, 4), V(1, 1, 0.5f)), (orbit.transform.position, far.transform.position, grow.gameObject.transform.localScale));

@@ -29,6 +29,10 @@ static class Scene
 		return go;
 	}
 
+	public static T Add<T>(GameObject parent, string name) where T : Component, new() => Child(name, parent.transform).AddComponent<T>();
+	public static Vector3 V(float x, float y, float z = 0) => new Vector3(x, y, z);
+	public static Color C(float r, float g, float b) => new Color(r, g, b);
+
 	public static SaveMaster Base(SaveMaster.SaveSlot slot, LevelData.MainDifficulty difficulty = 0)
 	{
 		Add<GameController>("GameController");

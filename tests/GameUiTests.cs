@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
-using static H;
+using static Scene;
 using static UnityEngine.UnityHost;
 using Phase = BuildTurretScript.BuildPhase;
 using Q = LanriTo.SurveyService.Question;
@@ -22,20 +22,20 @@ public class GameUiTests
 	{
 		ship = Add<ShipUnit>(new GameObject("Ship"), "ShipSprite");
 		ship.amountMarines = marines;
-		hangar = Make<playerHangar>("Hangar", h => Prefab(null, h.fighterPrefab = new GameObject("Boarder")));
+		hangar = Add<playerHangar>("Hangar", null, h => Prefab(null, h.fighterPrefab = new GameObject("Boarder")));
 		var buttons = new GameObject("Buttons");
-		Child(buttons, "Focus0");
+		Child("Focus0", buttons.transform);
 		button = Add<Image>(buttons, "Focus1").gameObject;
 		button.AddComponent<Toggle>().isOn = true;
 		menu = new GameObject("Menu");
-		Make<FocusController>("Focus", f => { f.focusHangarsList.AddRange(new[] { new GameObject(), hangar.gameObject }); f.focusedColor = C(1, 1, 0); });
-		Make<UIVisibilityManager>("UI", u => { u.boardingConfirmMenu = menu; u.darkeningPanel = new GameObject("Dark"); });
-		Make<PauseScript>("Pause");
-		board = Make<BoardingConfirm>("Boarding", b =>
+		Add<FocusController>("Focus", null, f => { f.focusHangarsList.AddRange(new[] { new GameObject(), hangar.gameObject }); f.focusedColor = C(1, 1, 0); });
+		Add<UIVisibilityManager>("UI", null, u => { u.boardingConfirmMenu = menu; u.darkeningPanel = new GameObject("Dark"); });
+		Add<PauseScript>("Pause");
+		board = Add<BoardingConfirm>("Boarding", null, b =>
 		{
 			b.selectedFocusButton = button; b.targetUnit = new GameObject("Target"); b.parentShipSpriteToHangar = ship.gameObject;
 			b.amountMarinesNumberText = Add<Text>(menu, "Number"); b.amountMarinesToSendText = Add<Text>(menu, "Send");
-			b.marinesAmountSlider = Add<Slider>(menu, "Slider"); b.marinesTooLow = Child(menu, "TooLow");
+			b.marinesAmountSlider = Add<Slider>(menu, "Slider"); b.marinesTooLow = Child("TooLow", menu.transform);
 		});
 		board.SetConfirmInformation();
 		Time.timeScale = 0;
@@ -105,20 +105,20 @@ public class GameUiTests
 	static BuildQueueItem[] Queue(Phase phase)
 	{
 		var content = new GameObject("Content");
-		var builder = Make<BuildTurretScript>("Builder", b => b.buildPhase = phase);
-		Make<UnitInformation>("Info", u => { u.buildQueueContentParent = content; u.selectedBuildTurret = builder; });
+		var builder = Add<BuildTurretScript>("Builder", null, b => b.buildPhase = phase);
+		Add<UnitInformation>("Info", null, u => { u.buildQueueContentParent = content; u.selectedBuildTurret = builder; });
 		var unit = new GameObject("Unit");
 		unit.AddComponent<SpriteRenderer>().color = C(1, 0, 0);
-		Add<SpriteRenderer>(Child(unit, "Body"), "Gun");
+		Add<SpriteRenderer>(Child("Body", unit.transform), "Gun");
 		return new[] { 0, 1 }.Select(i =>
 		{
-			var e = Make<BuildQueueItem>("Entry", e =>
+			var e = Add<BuildQueueItem>("Entry", content.transform, e =>
 			{
 				e.button = e.gameObject.AddComponent<Button>();
 				e.gameObject.AddComponent<Image>();
 				Add<DrawSprites>(e.gameObject, "QueueItem");
-				Child(e.gameObject, "UnderConstructionIcon").SetActive(false);
-			}, content);
+				Child("UnderConstructionIcon", e.transform).SetActive(false);
+			});
 			e.SetAndDrawUnitItem(unit, i);
 			return e;
 		}).ToArray();
@@ -158,8 +158,8 @@ public class GameUiTests
 
 	static MouseCursorHelper Cursors()
 	{
-		Make<EventSystem>("EventSystem");
-		var m = Make<MouseCursorHelper>("Cursor", h =>
+		Add<EventSystem>("EventSystem");
+		var m = Add<MouseCursorHelper>("Cursor", null, h =>
 		{
 			foreach (var f in typeof(MouseCursorHelper).GetFields().Where(f => f.FieldType == typeof(Texture2D)))
 				f.SetValue(h, new Texture2D(1, 1));
@@ -206,13 +206,13 @@ public class GameUiTests
 	Q q1 = new Q { questionId = 1 }, q2 = new Q { questionId = 2 };
 
 	// A choice with its Image, a Caret, then its InputText.
-	ChoiceObject Choice(GameObject list, Q q, int choice) => Make<ChoiceObject>("Choice", o =>
+	ChoiceObject Choice(GameObject list, Q q, int choice) => Add<ChoiceObject>("Choice", list.transform, o =>
 	{
 		o.surveyObject = survey; o.q = q; o.c = new LanriTo.SurveyService.Choice { choiceId = choice };
 		o.gameObject.AddComponent<Image>();
-		Child(o.gameObject, "Caret");
+		Child("Caret", o.transform);
 		Add<InputField>(o.gameObject, "InputText");
-	}, list);
+	});
 
 	(int, int, string)[] Answers => survey.answers.Select(x => (x.questionId, x.choiceId, x.data)).ToArray();
 
@@ -220,7 +220,7 @@ public class GameUiTests
 	public void ChoiceAndFreeTextAnswerTheSurvey()
 	{
 		Reset();
-		var cloud = Make<CloudManager>("Cloud", c => { c.choiceColor = C(0, 0, 1); c.selectedChoiceColor = C(0, 1, 0); });
+		var cloud = Add<CloudManager>("Cloud", null, c => { c.choiceColor = C(0, 0, 1); c.selectedChoiceColor = C(0, 1, 0); });
 		var list = new GameObject("Choices");
 		ChoiceObject a = Choice(list, q1, 10), b = Choice(list, q1, 11), text = Choice(new GameObject("Free"), q2, 0);
 		Frame();
@@ -237,7 +237,7 @@ public class GameUiTests
 	public void SurveyKeepsLatestAnswerPerQuestion()
 	{
 		Reset();
-		Make<CloudManager>("Cloud");
+		Add<CloudManager>("Cloud");
 		var list = new GameObject("Choices");
 		ChoiceObject a = Choice(list, q1, 10), b = Choice(list, q1, 11), other = Choice(list, q2, 20);
 		a.OnClickChoiceButton();
