@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		public static string dataPath;
 		public static int sceneIndex;
-		public static bool quit;
 		public static Vector3 mousePosition;
 		public static Texture2D cursor;
 		public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
@@ -41,7 +40,7 @@ namespace UnityEngine
 			keys.Clear(); mouseButtonsUp.Clear(); pointerHits.Clear(); log.Clear(); errors.Clear();
 			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
 			Time.timeScale = 1f;
-			sceneIndex = 0; frame = 0; quit = false; cursor = null;
+			sceneIndex = 0; frame = 0; cursor = null;
 			dataPath = Path.Combine(Path.GetTempPath(), "unityhost-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dataPath);
 		}
@@ -89,7 +88,6 @@ namespace UnityEngine
 		/// <summary>Application.Quit: OnApplicationQuit on every live script.</summary>
 		internal static void Quit()
 		{
-			quit = true;
 			foreach (GameObject o in objects.ToArray())
 				foreach (Component c in o.components.ToArray())
 					if (c is MonoBehaviour b && Live(b)) Send(b, "OnApplicationQuit");
