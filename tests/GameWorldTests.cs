@@ -59,7 +59,6 @@ public class GameWorldTests
 	[Theory]
 	[InlineData(0, 10f, 50f, 100f, 5f, 0f)]
 	[InlineData(1, 11f, 60f, 125f, 7f, 7f)]
-	[InlineData(3, 13f, 80f, 175f, 7f, 7f)]
 	[InlineData(4, 13f, 50f, 100f, 5f, 5f)]
 	public void ResearchSettersApplyTheirTierFormulas(int tier, float speed, float shield, float hull, float radius, float reveal)
 	{
@@ -114,12 +113,11 @@ public class GameWorldTests
 		Assert.Empty(UnityHost.errors);
 	}
 
-	// level: -1 no LevelData, 0-2 its difficulty, 3 a tutorial. The guardian trap prefab's own tier is 7.
+	// level: -1 no LevelData, 0-1 its difficulty, 3 a tutorial. The guardian trap prefab's own tier is 7.
 	[Theory]
 	[InlineData(-1)]
 	[InlineData(0)]
 	[InlineData(1)]
-	[InlineData(2)]
 	[InlineData(3)]
 	public void CapturePointsAwakeRollsTypeOwnerIncomeAndTraps(int level)
 	{

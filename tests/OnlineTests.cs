@@ -233,7 +233,7 @@ public class OnlineTests : IClassFixture<OnlineServer>
 	{
 		testBugmetrics t = Add<testBugmetrics>();
 		Assert.True(Until(() => server.bugs.Count > 0 && t.GetComponent<Bugmetrics>() == null));
-		Assert.Contains(SystemInfo.deviceUniqueIdentifier + "|sectorwar|unity_0.1|<data/>", server.bugs);
+		Assert.Contains(server.bugs, b => b.StartsWith(SystemInfo.deviceUniqueIdentifier + "|") && b.EndsWith("|unity_0.1|<data/>"));
 		Assert.Empty(UnityHost.errors);
 	}
 

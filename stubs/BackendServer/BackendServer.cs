@@ -126,6 +126,7 @@ public sealed class BackendServer
 		if (path == "/rest/bugmetrics/send")
 		{
 			bugs.Add(f["user"] + "|" + f["game"] + "|" + f["version"] + "|" + f["payload"]);
+			Console.WriteLine("bug report: " + bugs[^1]);
 			return "ok";
 		}
 		const string monitor = "/rest/monitor/service/";
@@ -175,7 +176,10 @@ public sealed class BackendServer
 				if (f["part"] == "1")
 					finished.Add(app + ":" + sid + ":" + f["aid"]);
 				else
+				{
 					answers.Add(app + ":" + sid + ":" + f["aid"] + ":" + f["qid"] + ":" + (f["cid"] ?? Utils.strFromHex(f["data"])));
+					Console.WriteLine("survey answer: " + answers[^1]);
+				}
 				return "ok";
 			case "unity/getinstances":
 				return "[" + lobbyRow[1] + ":" + LobbyPort + ":true]";

@@ -41,6 +41,7 @@ namespace UnityEngine
 			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
 			Time.timeScale = 1f;
 			sceneIndex = 0; frame = 0; cursor = null;
+			if (dataPath != null && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 			dataPath = Path.Combine(Path.GetTempPath(), "unityhost-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dataPath);
 		}
