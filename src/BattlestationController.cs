@@ -101,7 +101,7 @@ public class BattlestationController : ShipUnit {
 		Quaternion quat = transform.rotation * Quaternion.Euler(new Vector3 (0,0,-90));
 
 		// Each slot adds its own fixed angle to the station's current rotation so the item faces
-		// outward from that side; most also keep the prefab's own rotation.
+		// outward from that side, and keeps the prefab's own rotation.
 		if(clickedParentSlot == hangar1){
 			quat = transform.rotation * Quaternion.Euler (new Vector3 (0, 0, -180)) * turret.transform.rotation;
 		}else if(clickedParentSlot == hangar2){
@@ -117,7 +117,7 @@ public class BattlestationController : ShipUnit {
 		}else if(clickedParentSlot == turretSlot3){
 			quat = transform.rotation * Quaternion.Euler (new Vector3 (0, 0, 45)) * turret.transform.rotation;
 		}else if(clickedParentSlot == turretSlot4){
-			quat = transform.rotation * Quaternion.Euler (new Vector3 (0, 0, -45));
+			quat = transform.rotation * Quaternion.Euler (new Vector3 (0, 0, 135)) * turret.transform.rotation;
 		}
 
 		GameObject placedTurret = Instantiate (turret, clickedParentSlot.transform.position, quat) as GameObject;

@@ -84,10 +84,10 @@ public class BoardingConfirm : MonoBehaviour
         amountMarinesToSend = (int)(unitAmountMarines / 2);
         amountMarinesToSendText.text = amountMarinesToSend.ToString();
 
-        marinesAmountSlider.value = amountMarinesToSend;
         // The slider stops one below the total, so the slider alone cannot send the whole crew.
         // The plus button and the 100% button can still reach it.
         marinesAmountSlider.maxValue = unitAmountMarines-1;
+        marinesAmountSlider.value = amountMarinesToSend;
 
         marinesTooLow.SetActive(false);
     }
@@ -124,8 +124,9 @@ public class BoardingConfirm : MonoBehaviour
         marinesAmountSlider.value = ((int)amountMarinesToSend);
     }
     public void OnClick100PercentButton() {
+        // Set before the amount: the slider stops one below the total and its change callback would reset it.
+        marinesAmountSlider.value = unitAmountMarines;
         amountMarinesToSend = (int)(unitAmountMarines * 1.00f);
         amountMarinesToSendText.text = ((int)amountMarinesToSend).ToString();
-        marinesAmountSlider.value = ((int)amountMarinesToSend);
     }
 }

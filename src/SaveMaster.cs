@@ -82,8 +82,8 @@ public class SaveMaster : MonoBehaviour
         FireSaveEvent();
 
 		BinaryFormatter bf = new BinaryFormatter();
-        FileStream savedPlayerDataFile = File.Create(currentSaveFolderPath + "/save.binary");
-        FileStream savedListFile = File.Create(currentSaveFolderPath + "/savedObjects.binary");
+        using FileStream savedPlayerDataFile = File.Create(currentSaveFolderPath + "/save.binary");
+        using FileStream savedListFile = File.Create(currentSaveFolderPath + "/savedObjects.binary");
 		
         savedPlayerData = GameController.instance.localPlayerData;
 		
@@ -98,9 +98,9 @@ public class SaveMaster : MonoBehaviour
 	{
         string currentSaveFolderPath = ReturnRightSaveFolder();
 
-		BinaryFormatter bf = new BinaryFormatter();
-        FileStream savedPlayerDataFile = File.Open(currentSaveFolderPath + "/save.binary", FileMode.Open);
-        FileStream savedListFile = File.Open(currentSaveFolderPath + "/savedObjects.binary", FileMode.Open);
+		BinaryFormatter bf = new BinaryFormatter { Binder = new LanriTo.OwnTypesBinder() };
+        using FileStream savedPlayerDataFile = File.Open(currentSaveFolderPath + "/save.binary", FileMode.Open);
+        using FileStream savedListFile = File.Open(currentSaveFolderPath + "/savedObjects.binary", FileMode.Open);
 		
         savedPlayerData = (PlayerStatistics) bf.Deserialize(savedPlayerDataFile);
 		GameController.instance.localPlayerData = savedPlayerData;
@@ -123,8 +123,8 @@ public class SaveMaster : MonoBehaviour
             Directory.CreateDirectory(currentSaveFolderPath);
         }
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream savedMapListFile = File.Create(currentSaveFolderPath + "/savedMapObjects.binary");
-        FileStream savedLevelDataFile = File.Create(currentSaveFolderPath + "/savedLevelData.binary");
+        using FileStream savedMapListFile = File.Create(currentSaveFolderPath + "/savedMapObjects.binary");
+        using FileStream savedLevelDataFile = File.Create(currentSaveFolderPath + "/savedLevelData.binary");
         bf.Serialize(savedMapListFile, LevelData.instance.savedMapSectorInfoList);
 
         bf.Serialize(savedLevelDataFile, LevelData.instance.savedLevelDataSettings);
@@ -139,9 +139,9 @@ public class SaveMaster : MonoBehaviour
         {
             return;
         }
-        BinaryFormatter bf = new BinaryFormatter();
-        FileStream savedMapListFile = File.Open(currentSaveFolderPath + "/savedMapObjects.binary", FileMode.Open);
-        FileStream savedLevelDataFile = File.Open(currentSaveFolderPath + "/savedLevelData.binary", FileMode.Open);
+        BinaryFormatter bf = new BinaryFormatter { Binder = new LanriTo.OwnTypesBinder() };
+        using FileStream savedMapListFile = File.Open(currentSaveFolderPath + "/savedMapObjects.binary", FileMode.Open);
+        using FileStream savedLevelDataFile = File.Open(currentSaveFolderPath + "/savedLevelData.binary", FileMode.Open);
 
         LevelData.instance.savedMapSectorInfoList = (List<SavedMapSectorInfo>) bf.Deserialize(savedMapListFile);
         LevelData.instance.savedLevelDataSettings = (SavedLevelDataSettings) bf.Deserialize(savedLevelDataFile);
@@ -157,7 +157,7 @@ public class SaveMaster : MonoBehaviour
             Directory.CreateDirectory(Application.persistentDataPath + "/settings");
         }
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream savedOptionsFile = File.Create(Application.persistentDataPath + "/settings/savedSettings.binary");
+        using FileStream savedOptionsFile = File.Create(Application.persistentDataPath + "/settings/savedSettings.binary");
 
         bf.Serialize(savedOptionsFile, savedOptionsSettings);
 
@@ -166,11 +166,11 @@ public class SaveMaster : MonoBehaviour
 
     public bool LoadOptionsData()
     {
-        BinaryFormatter bf = new BinaryFormatter();
+        BinaryFormatter bf = new BinaryFormatter { Binder = new LanriTo.OwnTypesBinder() };
 
         if(File.Exists(Application.persistentDataPath + "/settings/savedSettings.binary"))
         {
-            FileStream savedOptionsFile = File.Open(Application.persistentDataPath + "/settings/savedSettings.binary", FileMode.Open);
+            using FileStream savedOptionsFile = File.Open(Application.persistentDataPath + "/settings/savedSettings.binary", FileMode.Open);
             savedOptionsSettings = (SavedOptionsSettings)bf.Deserialize(savedOptionsFile);
             savedOptionsFile.Close();
             return true;
@@ -205,7 +205,7 @@ public class SaveMaster : MonoBehaviour
             Directory.CreateDirectory(Application.persistentDataPath + "/Saves/stats");
         }
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream savedGameStatsFile = File.Create(Application.persistentDataPath + "/Saves/stats/gameStats.binary");
+        using FileStream savedGameStatsFile = File.Create(Application.persistentDataPath + "/Saves/stats/gameStats.binary");
 
         bf.Serialize(savedGameStatsFile, GameStats.instance.savedGameStats);
 
@@ -214,10 +214,10 @@ public class SaveMaster : MonoBehaviour
 
     public void LoadGameStats()
     {
-        BinaryFormatter bf = new BinaryFormatter();
+        BinaryFormatter bf = new BinaryFormatter { Binder = new LanriTo.OwnTypesBinder() };
         if(File.Exists(Application.persistentDataPath + "/Saves/stats/gameStats.binary"))
         {
-            FileStream savedGameStatsFile = File.Open(Application.persistentDataPath + "/Saves/stats/gameStats.binary", FileMode.Open);
+            using FileStream savedGameStatsFile = File.Open(Application.persistentDataPath + "/Saves/stats/gameStats.binary", FileMode.Open);
             GameStats.instance.savedGameStats = (SavedGameStats) bf.Deserialize(savedGameStatsFile);
             savedGameStatsFile.Close();
         }
@@ -258,8 +258,8 @@ public class SaveMaster : MonoBehaviour
 
         if(File.Exists(saveSlotPath + "/savedLevelData.binary"))
         {
-            BinaryFormatter bf = new BinaryFormatter();
-            FileStream savedLevelDataFile = File.Open(saveSlotPath + "/savedLevelData.binary", FileMode.Open);
+            BinaryFormatter bf = new BinaryFormatter { Binder = new LanriTo.OwnTypesBinder() };
+            using FileStream savedLevelDataFile = File.Open(saveSlotPath + "/savedLevelData.binary", FileMode.Open);
             SavedLevelDataSettings savedLevelDataSettings = (SavedLevelDataSettings)bf.Deserialize(savedLevelDataFile);
 
             savedLevelDifficulty = savedLevelDataSettings.mainDifficulty;

@@ -75,7 +75,7 @@ public class test : MonoBehaviour,LobbyClient.Callback {
     SerializeTest t = com.get ();
     if (t != null) {
       long ct = Utils.CurrentTimeMillis ();
-      long theirTime = (nick == "desktop") ? t.desktop : t.android;
+      long theirTime = (nick == "desktop") ? t.android : t.desktop;
       long latency = ct - theirTime;
       Debug.Log (t.a + " " + t.b + " latency:" + latency + " ms");
 

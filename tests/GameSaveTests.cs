@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using LorraNex;
 using UnityEngine;
 using Xunit;
@@ -180,6 +183,10 @@ public class GameSaveTests
 		Assert.True(sm.CheckIfSaveExists());
 		Assert.True(sm.CheckIfSaveSlotInUse(1));
 		Assert.Equal("Legend", sm.GetDifficultyFromSavedLevelData(1));
+		// A level data file holding any other type is refused before that type is built.
+		using (FileStream other = File.Create(UnityHost.dataPath + "/Saves/slot2/savedLevelData.binary"))
+			new BinaryFormatter().Serialize(other, new Hashtable());
+		Assert.Throws<SerializationException>(() => sm.GetDifficultyFromSavedLevelData(2));
 		Assert.Empty(UnityHost.errors);
 	}
 

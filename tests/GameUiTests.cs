@@ -82,7 +82,7 @@ public class GameUiTests
 		Reset();
 		Boarding(marines);
 		typeof(BoardingConfirm).GetMethod($"OnClick{percent}PercentButton").Invoke(board, null);
-		Assert.Equal((sent.ToString(), (float)sent), (Sending, Bar.value));
+		Assert.Equal((sent.ToString(), System.Math.Min(sent, marines - 1f)), (Sending, Bar.value));
 	}
 
 	[Fact]

@@ -219,11 +219,11 @@ public class GameWorldTests
 		Assert.Empty(UnityHost.errors);
 	}
 
-	// kind: 0 a turret, 1 a hangar, 2 a repair weapon.
+	// kind: 0 a turret, 1 a hangar, 2 a repair weapon; the prefab is turned by 10 degrees.
 	[Theory]
-	[InlineData("Hangar1", 1, 180f)]
-	[InlineData("TurretSlot1", 0, 225f)]
-	[InlineData("TurretSlot4", 2, 315f)]
+	[InlineData("Hangar1", 1, 190f)]
+	[InlineData("TurretSlot1", 0, 235f)]
+	[InlineData("TurretSlot4", 2, 145f)]
 	public void PlaceTurretParentsTheItemToTheSlotForThePlayer(string slot, int kind, float z)
 	{
 		UnityHost.Reset();
@@ -240,6 +240,7 @@ public class GameWorldTests
 		UnityHost.Frame();
 		var prefab = new GameObject("Item");
 		UnityHost.Prefab(null, prefab);
+		prefab.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 10));
 		prefab.AddComponent<UpgradableItem>().turretEnumName = (UpgradableItem.TurretEnumName)kind;
 		if (kind == 1) { prefab.AddComponent<Hangar>(); prefab.AddComponent<playerHangar>(); }
 		else prefab.AddComponent<Turret>();

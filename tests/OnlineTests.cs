@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Text;
 using System.Threading;
 using LanriTo;
 using UnityEngine;
@@ -134,6 +139,10 @@ public class OnlineTests : IClassFixture<OnlineServer>
 		Assert.Equal("20", s.getSetting("maxWave"));
 		Assert.Equal("int", s.Values["maxWave"].type);
 		Assert.Null(s.getSetting("none"));
+		// Rejected tokens: the fetch ends after its third try, so refresh is not blocked for ever.
+		var rejected = Add<AppSettings>();
+		rejected.setApp("SHORT_APP", "SHORT_SECRET");
+		Assert.True(Until(() => rejected.isRefreshed));
 		Assert.Empty(UnityHost.errors);
 	}
 
@@ -256,18 +265,18 @@ public class OnlineTests : IClassFixture<OnlineServer>
 		Assert.Empty(UnityHost.errors);
 	}
 
-	// Two match connections in one room, through the lobby as a script gets them.
-	static MatchConnection[] Pair()
+	// Match connections in one room, through the lobby as a script gets them.
+	static MatchConnection[] Room(int size = 2)
 	{
-		var calls = new[] { new Calls(), new Calls() };
+		Calls[] calls = Enumerable.Range(0, size).Select(i => new Calls()).ToArray();
 		foreach (Calls c in calls)
 		{
 			var lc = Add<LobbyClient>();
 			lc.publicKey = App;
 			lc.secretKey = Secret;
-			lc.requestRoom(2, 50, 5, true, c);
+			lc.requestRoom(size, 50, 5, true, c);
 		}
-		Assert.True(Until(() => calls.All(c => c.con != null && c.con.getPlayers().Count == 2)));
+		Assert.True(Until(() => calls.All(c => c.con != null && c.con.getPlayers().Count == size)));
 		return calls.Select(c => c.con).ToArray();
 	}
 
@@ -289,7 +298,7 @@ public class OnlineTests : IClassFixture<OnlineServer>
 	[Fact]
 	public void ReliableMessagesArriveInOrderAckedAndResent()
 	{
-		MatchConnection[] c = Pair();
+		MatchConnection[] c = Room();
 		var a = new ReliableCommunication<string>(c[0]);
 		var b = new ReliableCommunication<string>(c[1]);
 		a.send("m0");
@@ -308,6 +317,9 @@ public class OnlineTests : IClassFixture<OnlineServer>
 		var got = new List<string>();
 		Assert.True(Until(() => { a.update(); b.update(); got.Add(b.get()); return got.Contains("late"); }, 3));
 		Assert.InRange(clock.ElapsedMilliseconds, 1000, 2500);
+		// A packet holding any other type is refused before that type is built.
+		c[0].send((object)new Hashtable());
+		Assert.Throws<SerializationException>(() => Until(() => { b.update(); return false; }, 2));
 		c[0].close();
 		c[1].close();
 		Assert.Empty(UnityHost.errors);
@@ -316,7 +328,7 @@ public class OnlineTests : IClassFixture<OnlineServer>
 	[Fact]
 	public void OutOfOrderMessagesWaitForTheGapAndDuplicatesAreDropped()
 	{
-		MatchConnection[] c = Pair();
+		MatchConnection[] c = Room();
 		var a = new ReliableCommunication<string>(c[0]);
 		var b = new ReliableCommunication<string>(c[1]);
 		a.send("p0");
@@ -333,5 +345,62 @@ public class OnlineTests : IClassFixture<OnlineServer>
 		c[0].close();
 		c[1].close();
 		Assert.Empty(UnityHost.errors);
+	}
+
+	[Fact]
+	public void ThreePlayersEachGetEveryOthersMessagesOnce()
+	{
+		MatchConnection[] c = Room(3);
+		ReliableCommunication<string>[] r = c.Select(x => new ReliableCommunication<string>(x)).ToArray();
+		// The third player loses a0; b0 starts from the same number and the second player's ack of a0 must not end its resends.
+		r[0].send("a0");
+		Assert.True(Until(() => c[2].Available));
+		_ = c[2].Get;
+		r[1].send("b0");
+		List<string>[] got = r.Select(x => new List<string>()).ToArray();
+		Until(() =>
+		{
+			for (int i = 0; i < 3; i++)
+				for (r[i].update(); r[i].get() is string m;)
+					got[i].Add(m);
+			return false;
+		}, 2.5);
+		Assert.Equal(new[] { new[] { "b0" }, new[] { "a0" }, new[] { "b0", "a0" } }, got.Select(g => g.ToArray()));
+		foreach (MatchConnection x in c)
+			x.close();
+		Assert.Empty(UnityHost.errors);
+	}
+
+	[Fact]
+	public void LobbyRepliesSharingOrSplitOverReadsAreAllQueued()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		var q = new CommandQueue(new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+		NetworkStream lobby = listener.AcceptTcpClient().GetStream();
+		q.send("client:" + App + ":true", true);
+		lobby.Write(Command.toBytes("ok").Concat(Command.toBytes("ping")).ToArray());
+		byte[] split = Command.toBytes("127.0.0.1:9:ticket");
+		lobby.Write(split, 0, 7);
+		Thread.Sleep(100);
+		lobby.Write(split, 7, split.Length - 7);
+		var got = new List<string>();
+		Assert.True(Until(() => { for (Command m; (m = q.get()) != null;) got.Add(m.getString()); return got.Count == 3; }, 3));
+		Assert.Equal(new[] { "ok", "ping", "127.0.0.1:9:ticket" }, got);
+		listener.Stop();
+	}
+
+	[Fact]
+	public void MalformedMatchPacketIsSkippedAndReadingGoesOn()
+	{
+		using var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		var con = new MatchConnection(new UdpClient("127.0.0.1", ((IPEndPoint)server.Client.LocalEndPoint).Port), "nick", "room");
+		var player = new IPEndPoint(IPAddress.Any, 0);
+		server.Receive(ref player);
+		server.Send(new byte[] { 1, 2, 3 }, 3, player);
+		byte[] join = new MatchConnection.ClientData("server", Encoding.UTF8.GetBytes("join:other,id:7")).toBytes();
+		server.Send(join, join.Length, player);
+		Assert.True(Until(() => con.getPlayers().Count == 1));
+		con.close();
 	}
 }

@@ -39,7 +39,7 @@ namespace LanriTo
 			// Keys are read here, so setApp must run before Start. The payload needs at least one
 			// key=value pair.
 			var r = req.begin("service/settings", "nada=n", pkey, secret);
-			StartCoroutine(r.execute());
+			gameObject.AddComponent<Backend.Executer>().req = r;
 		}
 
 		// Update is called once per frame

@@ -7,6 +7,8 @@ public sealed class CommandQueue{
   private readonly Queue<Command> queue;
   private readonly TcpClient tcp;
   private readonly byte[] readBuffer;
+  private readonly List<byte> pending = new List<byte> ();
+  private bool reading;
   public CommandQueue (TcpClient tcp){
     readBuffer = new byte[1024];
     this.tcp = tcp;
@@ -27,6 +29,8 @@ public sealed class CommandQueue{
     if(read) readData();
   }
   public void readData(){
+    if (reading) return;//one read at a time: once started, doRead keeps reading
+    reading = true;
     AsyncCallback cb = new AsyncCallback (doRead);
     tcp.GetStream ().BeginRead (readBuffer, 0, readBuffer.Length, cb, null);  
   }
@@ -49,12 +53,24 @@ public sealed class CommandQueue{
     } catch (Exception) {//lobby gone: an exception here would end the program
       return;
     }
-    Command cmd = Command.fromBytes (readBuffer, n);
-    if (cmd != null) {
-      lock (queue) {
-        queue.Enqueue (cmd);
+    if (n == 0) return;//closed by the lobby
+    //a read may hold several frames or part of one: each whole frame is queued, the rest waits for more bytes
+    pending.AddRange (new ArraySegment<byte> (readBuffer, 0, n));
+    while (pending.Count >= 4) {
+      byte[] bytes = pending.ToArray ();
+      int len = 4 + Utils.fromBigEndian (BitConverter.ToInt32 (bytes, 0));
+      if (bytes.Length < len) break;
+      pending.RemoveRange (0, len);
+      Command cmd = Command.fromBytes (bytes, len);
+      if (cmd != null) {
+        lock (queue) {
+          queue.Enqueue (cmd);
+        }
       }
     }
+    try {
+      tcp.GetStream ().BeginRead (readBuffer, 0, readBuffer.Length, new AsyncCallback (doRead), null);
+    } catch (Exception) {}//closed meanwhile
   }
 
 }//class CommandQueue

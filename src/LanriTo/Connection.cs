@@ -97,8 +97,8 @@ namespace LanriTo
 				// Removes the code byte from the counted length.
 				length--;
 				
-				// Rejects lengths past the buffer. Unknown codes yield null.
-				if (length < 0 || length > readBuffer.Length)
+				// Rejects lengths past the bytes read. Unknown codes yield null.
+				if (length < 0 || length > bytesRead - 5)
 					return c;
 				byte code = reader.ReadByte();
 				byte[] commandBytes = reader.ReadBytes(length);

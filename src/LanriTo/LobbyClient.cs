@@ -127,6 +127,11 @@ namespace LanriTo{
     commands.flush ();
     Destroy(this);
   }
+  private void OnDestroy(){
+    if (tcp != null) {
+      tcp.Close ();
+    }
+  }
 
 
   public class MatchMaking{

@@ -43,7 +43,7 @@ public sealed class MatchConnection {
   private volatile bool running = true;
   private readonly Queue<ClientData> queue = new Queue<ClientData> ();
   private readonly Queue<PlayerEvent> events = new Queue<PlayerEvent> ();
-  private readonly BinaryFormatter bin = new BinaryFormatter ();
+  private readonly BinaryFormatter bin = new BinaryFormatter { Binder = new OwnTypesBinder () };
 
   public MatchConnection (UdpClient udp, string playerNick, string room) {
     this.queue = new Queue<ClientData> ();
@@ -192,7 +192,9 @@ public sealed class MatchConnection {
     string id = str.Split(new char[]{':'})[1];
     string nick = getNick (id);
     Player p = new Player (id, nick);
-    players.Remove (p);
+    lock (players) {
+      players.Remove (p);
+    }
     PlayerEvent evt = new PlayerEvent (EventType.TIMEOUT, p);
     putEvent (evt);
   }
@@ -272,17 +274,13 @@ public sealed class MatchConnection {
 
   private void read(IAsyncResult r) {
     IPEndPoint ep = new IPEndPoint (IPAddress.Any, 0);
-    byte[] packet;
     try {
-      packet = udp.EndReceive (r, ref ep);
-    } catch (Exception) {//closed, or the server is gone: a throw here would end the program
-      doRead ();
-      return;
-    }
-    ClientData cd = ClientData.fromBytes (packet);
-    if (cd != null) {
-      process (cd);
-    }
+      byte[] packet = udp.EndReceive (r, ref ep);
+      ClientData cd = ClientData.fromBytes (packet);
+      if (cd != null) {
+        process (cd);
+      }
+    } catch (Exception) {}//closed, the server gone or a malformed packet: a throw here would end the program
     doRead ();
   }
 

@@ -9,8 +9,11 @@ public sealed class ReliableCommunication<T> {
     public byte type;
     public int nr;
     public T data;
+    public string from, to;//the sender's key; an ACK's to is the key of the packet's sender
     [NonSerialized]
     public long timeStamp;
+    [NonSerialized]
+    public HashSet<string> acks = new HashSet<string> ();
     public Packet (byte type, int nr){
       this.type = type;
       this.nr = nr;
@@ -20,38 +23,46 @@ public sealed class ReliableCommunication<T> {
   private const byte ACK = 1, SEND = 2;
   private List<Packet> sent = new List<Packet> ();
   private List<Packet> received = new List<Packet> ();
-  private readonly List<int> nonSeq;
+  private readonly Dictionary<string,List<int>> nonSeq;//per sender, as each numbers its own packets
   private readonly MatchConnection con;
-  private int sendNr = 0,readNr;
+  private int sendNr = 0;
+  private readonly Dictionary<string,int> readNr;
+  private readonly string key = Guid.NewGuid ().ToString ("N");
 
 
   public ReliableCommunication(MatchConnection con){
     this.con = con;
     sendNr = 0;
-    readNr = -1;
-    nonSeq = new List<int> ();
+    readNr = new Dictionary<string,int> ();
+    nonSeq = new Dictionary<string,List<int>> ();
   }
 
   public void send(T obj){
     Packet p = new Packet (SEND,sendNr++);
     p.data = obj;
+    p.from = key;
     p.timeStamp = Utils.CurrentTimeMillis();
     sent.Add (p);
     con.send(p);
   }
 
-  private void remove(int nr){
+  private void remove(int nr,string from){
     for (int i = 0; i < sent.Count; i++) {
       Packet p = sent [i];
       if(p.nr == nr){
-        sent.RemoveAt (i);
+        p.acks.Add (from);
+        if (p.acks.Count >= con.getPlayers ().Count - 1) {//acked by every other player
+          sent.RemoveAt (i);
+        }
         break;
       }
     }
 
   }
-  private void ack(int nr) {
+  private void ack(int nr,string to) {
     Packet p = new Packet (ACK, nr);
+    p.from = key;
+    p.to = to;
     con.send(p);
   }
 
@@ -59,32 +70,40 @@ public sealed class ReliableCommunication<T> {
 
   public void update() {
     //Check for in order packets
-    while(nonSeq.Count>0){
-      int next = readNr+1;
-      bool found = nonSeq.Contains(next);
-      if(found){
-        //remove it and increment readNr
-        nonSeq.Remove (next);
-        readNr = next;
-      }else{
-        break;
+    foreach (string from in nonSeq.Keys) {
+      while(nonSeq[from].Count>0){
+        int next = readNr[from]+1;
+        bool found = nonSeq[from].Contains(next);
+        if(found){
+          //remove it and increment readNr
+          nonSeq[from].Remove (next);
+          readNr[from] = next;
+        }else{
+          break;
+        }
       }
     }
     while (con.Available) {
       Packet p = con.getObject<Packet>(con.Get);
       if(p.type == ACK){
-        remove(p.nr);
+        if (p.to == key) {
+          remove(p.nr, p.from);
+        }
       }else{
+        if (!readNr.ContainsKey (p.from)) {
+          readNr [p.from] = -1;
+          nonSeq [p.from] = new List<int> ();
+        }
         //Add packet to received
         bool addPacket = false;
-        if(p.nr > readNr){
+        if(p.nr > readNr[p.from]){
           //Check if in order
-          if(p.nr == readNr+1 && !nonSeq.Contains(p.nr)){
+          if(p.nr == readNr[p.from]+1 && !nonSeq[p.from].Contains(p.nr)){
             addPacket = true;
-            readNr = p.nr;
+            readNr[p.from] = p.nr;
           }else{
-            if(!nonSeq.Contains(p.nr)){
-              nonSeq.Add (p.nr);
+            if(!nonSeq[p.from].Contains(p.nr)){
+              nonSeq[p.from].Add (p.nr);
               addPacket = true;
             }
           }
@@ -93,7 +112,7 @@ public sealed class ReliableCommunication<T> {
           received.Add (p);
           received.Sort ((x, y) => x.nr - y.nr);
         }
-        ack(p.nr);
+        ack(p.nr, p.from);
       }
     }
     //check for timeout packets and resend
@@ -113,10 +132,11 @@ public sealed class ReliableCommunication<T> {
     }
 
     public T get(){
-      if (received.Count > 0 && received [0].nr <= readNr) {//held until the gap before it fills
-        T r = received [0].data;
-        received.RemoveAt (0);
-        return r;
+      foreach (Packet p in received) {
+        if (p.nr <= readNr [p.from]) {//held until the gap before it in its sender's packets fills
+          received.Remove (p);
+          return p.data;
+        }
       }
       return default(T);
     }

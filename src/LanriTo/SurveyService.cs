@@ -45,7 +45,7 @@ namespace LanriTo {
 			refreshType = RefreshType.GetOpenList;
 			req = new BackendRequest();
 			Request httpReq = req.begin("service/getOpenSurveys", "nada=n", pkey, secret);
-			StartCoroutine(httpReq.execute());
+			gameObject.AddComponent<Executer>().req = httpReq;
 		}
 		
 		private void fetchCanParticipateIn(long surveyId) {
@@ -55,7 +55,7 @@ namespace LanriTo {
 			refreshType = RefreshType.GetCanParticipate;
 			req = new BackendRequest();
 			Request httpReq = req.begin("service/canParticipateInSurvey", "sid=" + surveyId + "&aid=" + myId, pkey, secret);
-			StartCoroutine(httpReq.execute());		
+			gameObject.AddComponent<Executer>().req = httpReq;		
 		}
 		
 		private void fetchSurvey(long surveyId) {
@@ -65,7 +65,7 @@ namespace LanriTo {
 			refreshType = RefreshType.GetSurvey;
 			req = new BackendRequest();
 			Request httpReq = req.begin("service/getSurvey", "sid=" + surveyId, pkey, secret);
-			StartCoroutine(httpReq.execute());			
+			gameObject.AddComponent<Executer>().req = httpReq;			
 		}
 		
 		void Update() {
@@ -109,7 +109,7 @@ namespace LanriTo {
 				if (!sa.started) {
 					Request r = sa.startSend(pkey, secret);
 					if (r != null) {
-						StartCoroutine(r.execute());
+						gameObject.AddComponent<Executer>().req = r;
 					}
 				} else if (sa.isDone()) {
 					answersToSend.Remove(sa);

@@ -204,7 +204,7 @@ public sealed class BackendServer
 		new Thread(() => ServeLobby(c)) { IsBackground = true }.Start();
 	}
 
-	// One Command frame in, at most one frame out: the client reads once per send.
+	// One Command frame in, at most one frame out.
 	void ServeLobby(TcpClient c)
 	{
 		var s = c.GetStream();

@@ -31,8 +31,11 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
-		public float value;
-		public float maxValue = 1f;
+		float current, max = 1f;
+
+		// Kept within 0..maxValue, as Unity's slider does on either setter.
+		public float value { get => current; set => current = System.Math.Clamp(value, 0f, max); }
+		public float maxValue { get => max; set { max = value; current = System.Math.Clamp(current, 0f, max); } }
 	}
 
 	public class InputField : Selectable
