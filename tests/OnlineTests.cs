@@ -249,16 +249,20 @@ public class OnlineTests : IClassFixture<OnlineServer>
 	[Fact]
 	public void TwoSamplePlayersMeetPlayAndLeave()
 	{
+		test android = null;
 		foreach (string nick in new[] { "desktop", "android" })
 		{
 			var go = new GameObject(nick);
 			go.SetActive(false);
-			go.AddComponent<test>().nick = nick;
+			android = go.AddComponent<test>();
+			android.nick = nick;
 			go.SetActive(true);
 		}
 		Func<string, int> count = s => UnityHost.log.Count(l => l.Contains(s));
 		Assert.True(Until(() => count("latency") >= 4 && count("player desktop joined") >= 2 && count("player android joined") >= 2));
 		Assert.Equal(2, count("connection received"));
+		// Only the desktop player's app quits: the android one stays open to see it leave.
+		android.enabled = false;
 		Application.Quit();
 		Assert.True(Until(() => count("player desktop left") == 1, 3));
 		Until(() => false, 0.5);
