@@ -3,7 +3,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The LanriTo frame rules that every online job rests on.
+// The LanriTo frame rules that every online service rests on.
 public class FrameTests
 {
 	[Fact]

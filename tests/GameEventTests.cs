@@ -7,7 +7,7 @@ using static UnityEngine.UnityHost;
 using Hole = EnemyWaveAIController.JumpHoleState;
 using Spawn = JumpInScript.SpawnPoint;
 
-// Jobs 7-11 and 16: jump holes, black hole, asteroids, background, reinforcement, effects.
+// Jump holes, black hole, asteroids, background, reinforcement, effects.
 public class GameEventTests
 {
 	// A jump hole and the children it needs; a path makes it a prefab.

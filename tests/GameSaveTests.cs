@@ -113,7 +113,7 @@ static class Scene
 		.Select(f => Path.GetRelativePath(dir, f)).OrderBy(f => f, StringComparer.Ordinal).ToArray();
 }
 
-// Jobs 1-3: saving and loading a slot, options and stats, packing the saves folder.
+// Saving and loading a slot, options and stats, packing the saves folder.
 public class GameSaveTests
 {
 	static string Saves => Path.Combine(UnityHost.dataPath, "Saves");

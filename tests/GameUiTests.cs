@@ -9,7 +9,7 @@ using Phase = BuildTurretScript.BuildPhase;
 using Q = LanriTo.SurveyService.Question;
 using Cur = MouseCursorHelper.MouseCursor;
 
-// Jobs 12-15: boarding dialog, build queue entry, mouse cursor, survey choice.
+// The boarding dialog, build queue entry, mouse cursor, survey choice.
 public class GameUiTests
 {
 	ShipUnit ship;

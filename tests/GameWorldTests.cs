@@ -6,7 +6,7 @@ using Xunit;
 using static Scene;
 using RC = ResearchController;
 
-// Jobs 4-6: research, capture points, the battlestation.
+// Research, capture points, the battlestation.
 public class GameWorldTests
 {
 	static ResearchController Research(GameObject ship, System.Action<RC> set = null)

@@ -49,7 +49,7 @@ sealed class Calls : SurveyService.SurveyCallback, LobbyClient.Callback
 	public void onFailed() { }
 }
 
-// Jobs 17 to 25 against the backend stand-in, frames at about real speed, and the rules they rest on.
+// The online services against the backend stand-in, frames at about real speed, and the rules they rest on.
 public class OnlineTests : IClassFixture<OnlineServer>
 {
 	const string App = "YOUR_APP_ID", Secret = "YOUR_SECRET_KEY";
