@@ -158,11 +158,11 @@ namespace LanriTo
 				b.Append(payload);
         WWWForm form = new WWWForm();
         // Each '&'-separated part must contain '='. Text after a second '=' in a pair is dropped.
-        string[] kayPairs = b.ToString().Split('&');
-        foreach(string kaypair in kayPairs)
+        string[] keyPairs = b.ToString().Split('&');
+        foreach(string keyPair in keyPairs)
         {
-           string[] kaypairValues = kaypair.Split('=');
-           form.AddField(kaypairValues[0],kaypairValues[1]);
+           string[] keyPairValues = keyPair.Split('=');
+           form.AddField(keyPairValues[0],keyPairValues[1]);
         }
 
 				string uri;

@@ -154,8 +154,8 @@ namespace LanriTo
 		public void readData()
 		{
 		      // The callback may run on another thread, so the queue is locked on both sides.
-		      var wat = new AsyncCallback(doRead);
-			tcp.GetStream().BeginRead(readBuffer, 0, readBuffer.Length, wat, null);
+		      var callback = new AsyncCallback(doRead);
+			tcp.GetStream().BeginRead(readBuffer, 0, readBuffer.Length, callback, null);
 		}
 
 		/// <summary>

@@ -12,13 +12,13 @@ public class MatchCommand {
   private const byte headerSize = 1;
   public static byte[] join(string roomTicket,string playerName){
     string msg = playerName;
-    byte[] puload = Encoding.UTF8.GetBytes (msg);
-    return send (Join, roomTicket, puload);
+    byte[] payload = Encoding.UTF8.GetBytes (msg);
+    return send (Join, roomTicket, payload);
   }
   public static byte[] leave(string roomTicket,string playerName){
     string msg = playerName;
-    byte[] pupLoad = Encoding.UTF8.GetBytes (msg);
-    return send (Leave, roomTicket, pupLoad);
+    byte[] payload = Encoding.UTF8.GetBytes (msg);
+    return send (Leave, roomTicket, payload);
   }
   public static byte[] ping(string roomTicket){
     return send (Ping, roomTicket, new byte[headerSize]);

@@ -82,7 +82,7 @@ namespace LanriTo {
 						parseSurvey(str);
 						break;
 					case RefreshType.GetCanParticipate:
-						parseCanParticiapte(str);
+						parseCanParticipate(str);
 						break;
 					}
 				}
@@ -143,7 +143,7 @@ namespace LanriTo {
 			}
 		}
 		
-		private void parseCanParticiapte(string str) {
+		private void parseCanParticipate(string str) {
 			string[] parts = str.Split(',');
 			// Expects exactly "status,id". Any other shape is ignored with no callback. A status
 			// other than "ok" reports false.

@@ -132,8 +132,8 @@ namespace LanriTo
 
 		static String encode(String key, String data)
 		{
-			var sha256 = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(key));
-			var hash = sha256.ComputeHash(System.Text.Encoding.UTF8.GetBytes(data));
+			var hmac = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(key));
+			var hash = hmac.ComputeHash(System.Text.Encoding.UTF8.GetBytes(data));
 			var hashString = ToHex(hash);
 			return hashString;
 		}
