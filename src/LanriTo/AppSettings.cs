@@ -69,16 +69,16 @@ namespace LanriTo
 		{
 			parsed = true;
 
-			string[] tokenizer1 = str.Split(';');
-			foreach (var entry in tokenizer1)
+			string[] entries = str.Split(';');
+			foreach (var entry in entries)
 			{
-				var tokenizer2 = entry.Split(',');
-				if (tokenizer2.Length < 3)
+				var fields = entry.Split(',');
+				if (fields.Length < 3)
 					continue;
-				string key = tokenizer2[0];
-				string type = tokenizer2[1];
+				string key = fields[0];
+				string type = fields[1];
 
-				var rawbytes = Tokens.hexToBytes(tokenizer2[2]);
+				var rawbytes = Tokens.hexToBytes(fields[2]);
 				var value = Encoding.UTF8.GetString(rawbytes);
 
 				var obj = new Setting(type, value);

@@ -222,17 +222,17 @@ public sealed class MatchConnection {
   */
   private void processClientsList(string s){
     lock (players) {
-      List<Player> ps2 = new List<Player> ();
+      List<Player> serverPlayers = new List<Player> ();
       string[] parts = s.Split (new char[]{ ','});
       foreach(string str in parts) {
-        string str2 = str.Substring (1, str.Length - 2);
-        string [] parts2 = str2.Split (new char[]{ ';'});
-        Player p = new Player (parts2 [0], parts2 [1]);
-        ps2.Add (p);
+        string body = str.Substring (1, str.Length - 2);
+        string [] fields = body.Split (new char[]{ ';'});
+        Player p = new Player (fields [0], fields [1]);
+        serverPlayers.Add (p);
         //check join events
         bool join = true;
-        foreach (Player p2 in players) {
-          if (p2.id == p.id) {
+        foreach (Player known in players) {
+          if (known.id == p.id) {
             join = false;
             break;
           }
@@ -242,21 +242,21 @@ public sealed class MatchConnection {
         }
       }
       //check leave events
-      foreach(Player p2 in players){
+      foreach(Player known in players){
         bool leave = true;
-        foreach (Player p3 in ps2) {
-          if(p2.id == p3.id){
+        foreach (Player listed in serverPlayers) {
+          if(known.id == listed.id){
             leave = false;
             break;
           }
         }
         if(leave){
-          putEvent (new PlayerEvent (EventType.LEAVE, p2));
+          putEvent (new PlayerEvent (EventType.LEAVE, known));
         }
       }
       //sync up
       players.Clear();
-      foreach(Player p in ps2){
+      foreach(Player p in serverPlayers){
         players.Add (p);
       }
     }

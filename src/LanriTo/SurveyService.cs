@@ -266,18 +266,18 @@ namespace LanriTo {
 					}
 					// Strips three trailing characters from every '['-separated segment. A segment
 					// of 1 or 2 characters makes Substring throw.
-					string s2 = s.Substring(0, s.Length - 3);
-					if (s2.StartsWith("t:")) {
-						string typeStr = s2.Substring(2);
+					string entry = s.Substring(0, s.Length - 3);
+					if (entry.StartsWith("t:")) {
+						string typeStr = entry.Substring(2);
 						// Enum.Parse throws on a name it doesn't know.
 						type = (Type)System.Enum.Parse(typeof(Type), typeStr);
-					} else if (s2.StartsWith("id:")) {
-						surveyId = long.Parse(s2.Substring(3));
-					} else if (s2.StartsWith("c:")) {
-						credits = long.Parse(s2.Substring(2));
-					} else if (s2.StartsWith("q:")) {
+					} else if (entry.StartsWith("id:")) {
+						surveyId = long.Parse(entry.Substring(3));
+					} else if (entry.StartsWith("c:")) {
+						credits = long.Parse(entry.Substring(2));
+					} else if (entry.StartsWith("q:")) {
 						Question q = new Question();
-						q.parse(s2);
+						q.parse(entry);
 						if (q.questionId != 0) {
 							questions.Add(q);
 						}
@@ -303,11 +303,10 @@ namespace LanriTo {
 						// ";;" is the field separator. It becomes "§" so it can be split on one
 						// character, so a "§" inside the text would shift the fields.
 						// "q:7;;How?;;FreeText" gives id 7, text "How?", type FreeText.
-						string s3 = s.Replace(";;", "§");
-						string[] parts2 = s3.Split('§');
-						questionId = int.Parse(parts2[0].Substring(2));
-						question = parts2[1];
-						type = (QuestionType)System.Enum.Parse(typeof(QuestionType), parts2[2]);
+						string[] fields = s.Replace(";;", "§").Split('§');
+						questionId = int.Parse(fields[0].Substring(2));
+						question = fields[1];
+						type = (QuestionType)System.Enum.Parse(typeof(QuestionType), fields[2]);
 					} else if (s.StartsWith("c:")) {
 						Choice c = new Choice();
 						c.parse(s);
@@ -323,11 +322,10 @@ namespace LanriTo {
 			public int selected;
 
 			internal void parse(string str) {
-				string s3 = str.Replace(";;", "§");
-				string[] parts2 = s3.Split('§');
-				choiceId = int.Parse(parts2[0].Substring(2));
+				string[] fields = str.Replace(";;", "§").Split('§');
+				choiceId = int.Parse(fields[0].Substring(2));
 				// The last character of the choice text is dropped.
-				text = parts2[1].Substring(0, parts2[1].Length - 1);
+				text = fields[1].Substring(0, fields[1].Length - 1);
 			}
 		}
 		
