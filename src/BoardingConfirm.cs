@@ -81,7 +81,7 @@ public class BoardingConfirm : MonoBehaviour
         unitAmountMarines = parentShipSpriteToHangar.GetComponent<ShipUnit>().amountMarines;
         amountMarinesNumberText.text = unitAmountMarines.ToString();
         // Defaults to half the crew, rounded down; 11 marines give 5.
-        amountMarinesToSend = (int)(unitAmountMarines / 2);
+        amountMarinesToSend = unitAmountMarines / 2;
         amountMarinesToSendText.text = amountMarinesToSend.ToString();
 
         // The slider stops one below the total, so the slider alone cannot send the whole crew.

@@ -11,13 +11,11 @@ public class MatchCommand {
   private const byte Ping = 0x32;
   private const byte headerSize = 1;
   public static byte[] join(string roomTicket,string playerName){
-    string msg = playerName;
-    byte[] payload = Encoding.UTF8.GetBytes (msg);
+    byte[] payload = Encoding.UTF8.GetBytes (playerName);
     return send (Join, roomTicket, payload);
   }
   public static byte[] leave(string roomTicket,string playerName){
-    string msg = playerName;
-    byte[] payload = Encoding.UTF8.GetBytes (msg);
+    byte[] payload = Encoding.UTF8.GetBytes (playerName);
     return send (Leave, roomTicket, payload);
   }
   public static byte[] ping(string roomTicket){

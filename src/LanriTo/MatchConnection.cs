@@ -46,7 +46,6 @@ public sealed class MatchConnection {
   private readonly BinaryFormatter bin = new BinaryFormatter { Binder = new OwnTypesBinder () };
 
   public MatchConnection (UdpClient udp, string playerNick, string room) {
-    this.queue = new Queue<ClientData> ();
     this.players = new List<Player> ();
     this.udp = udp;
     this.room = room;
@@ -328,8 +327,7 @@ public sealed class MatchConnection {
       }
       stream.Close();
       string sender = Encoding.UTF8.GetString (senderBytes);
-      ClientData cd = new ClientData (sender, dataBytes);
-      return cd;
+      return new ClientData (sender, dataBytes);
     }
   }
 }

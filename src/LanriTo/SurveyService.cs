@@ -348,8 +348,7 @@ namespace LanriTo {
 				}
 				started = true;
 				req = new BackendRequest();
-				Request r = req.begin("service/answerQuestion", data, pkey, secret);
-				return r;
+				return req.begin("service/answerQuestion", data, pkey, secret);
 			}
 			
 			public bool isDone() {

@@ -34,8 +34,7 @@ namespace LanriTo
 		{
 			cache[publicKey] = getTokenMulti(publicKey, secretKey);
 			 
-			TokenRequest tok = cache[publicKey];
-			return tok;
+			return cache[publicKey];
 		}
 
 		/// <summary>
@@ -134,8 +133,7 @@ namespace LanriTo
 		{
 			var hmac = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(key));
 			var hash = hmac.ComputeHash(System.Text.Encoding.UTF8.GetBytes(data));
-			var hashString = ToHex(hash);
-			return hashString;
+			return ToHex(hash);
 		}
 
 		public static string ToHex(byte[] bytes)
@@ -173,7 +171,7 @@ namespace LanriTo
 
 		static int GetHexVal(char hex)
 		{
-			int val = (int)hex;
+			int val = hex;
 			// Only digits and lowercase a-f map correctly. For example, 'f' (102) gives 15.
 			return val - (val < 58 ? 48 : 87);
 		}
