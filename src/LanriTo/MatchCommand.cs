@@ -25,7 +25,7 @@ public class MatchCommand {
     return send(Broadcast,room,bytes);
   }
   public static byte[] getPlayers(string room) {  
-    return send(GetPlayers,room,new byte[1]);
+    return send(GetPlayers,room,new byte[headerSize]);
   }
 
 
@@ -33,7 +33,7 @@ public class MatchCommand {
     MemoryStream stream = new MemoryStream (payload.Length + 1);
     using (BinaryWriter writer = new BinaryWriter(stream)) {
       byte[] roomBytes = Encoding.UTF8.GetBytes (room);
-      int packetLen = payload.Length + roomBytes.Length +1;
+      int packetLen = payload.Length + roomBytes.Length + headerSize;
       writer.Write (Utils.toBigEndian(packetLen));
       writer.Write (code);
       writer.Write (Utils.toBigEndian(roomBytes.Length));
